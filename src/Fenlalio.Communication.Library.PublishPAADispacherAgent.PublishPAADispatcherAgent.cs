@@ -133,16 +133,8 @@ namespace Fenlalio.Communication.Library.PublishPAADispatcherAgent
 
                         publishAnnualPurchasingPlanBusinessTransaction.Execute();
 
-                        // Output and SavedAnnualPurchasingPlan are read before Success is checked.
-                        // If either is null, the resulting exception is handled by the catch
-                        // below, the same way as a failed publish.
-                        asyncRequestToGiveFeedbackTo.EntityIdentifier = publishAnnualPurchasingPlanBusinessTransaction.Output.SavedAnnualPurchasingPlan.Id;
-                        // Once reached, this sets the request to Successful and saves it before
-                        // the Success check below, so it is saved even when that check then
-                        // reports an error.
-                        asyncRequestToGiveFeedbackTo.State = Fenlalio.CommonLibrary.Entities.Common.AsyncRequestStateEnum.Successful;
-                        Fenlalio.CommonLibrary.Entities.Common.AsyncRequestGenerated.Repository.Save(asyncRequestToGiveFeedbackTo);
-
+                        // A null Output, SavedAnnualPurchasingPlan or request throws, and the
+                        // catch below handles it the same way as a failed publish.
                         if (!publishAnnualPurchasingPlanBusinessTransaction.Output.Success)
                         {
                             this.AddErrorsToDeliveryReportList(retList, targetRecipient, String.Format("Error Publish PAA from App{0}", annualPurchasingPlanToPublishId.ToString()));
@@ -155,8 +147,11 @@ namespace Fenlalio.Communication.Library.PublishPAADispatcherAgent
                         }
                         else
                         {
-                            // BusinessLevelProcessed is reported only when the publish transaction
-                            // returns Success.
+                            // The request is marked Successful and BusinessLevelProcessed is reported
+                            // only when the publish transaction returns Success.
+                            asyncRequestToGiveFeedbackTo.EntityIdentifier = publishAnnualPurchasingPlanBusinessTransaction.Output.SavedAnnualPurchasingPlan.Id;
+                            asyncRequestToGiveFeedbackTo.State = Fenlalio.CommonLibrary.Entities.Common.AsyncRequestStateEnum.Successful;
+                            Fenlalio.CommonLibrary.Entities.Common.AsyncRequestGenerated.Repository.Save(asyncRequestToGiveFeedbackTo);
                             this.AddSuccessToDeliveryReportList(retList, targetRecipient, Fenlalio.CommonLibrary.Entities.Communications.AcknowledgeTypeEnum.BusinessLevelProcessed);
                         }
 
