@@ -33,8 +33,6 @@ namespace Fenlalio.Communication.Library.PublishPAADispatcherAgent
             }
             else
             {
-                var recipientFields = targetRecipient.Fields;
-
                 var dataFields = new XmlDocument();
                 // ContentData must be XML with a DataFields root. A missing element throws a
                 // NullReferenceException, and a non-numeric id throws a FormatException. Both

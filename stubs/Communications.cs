@@ -1,8 +1,6 @@
 // Stand-in for the outbox entities of Fenlalio.CommonLibrary.Entities.Communications: plain data.
 namespace Fenlalio.CommonLibrary.Entities.Communications
 {
-    using System.Collections.Generic;
-
     public enum AcknowledgeTypeEnum
     {
         BusinessLevelProcessed
@@ -17,7 +15,6 @@ namespace Fenlalio.CommonLibrary.Entities.Communications
 
     public class CommunicationAddress
     {
-        public Dictionary<string, string> Fields { get; set; } = new Dictionary<string, string>();
     }
 
     public class DeliveryReport
